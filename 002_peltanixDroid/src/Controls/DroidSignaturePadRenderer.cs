@@ -1,0 +1,48 @@
+using Android.Content;
+using Android.Widget;
+using Android.Graphics;
+using Xamarin.Forms.Platform.Android;
+using peltanix.Controls;
+using DXamarin = Xamarin.Forms;
+
+using peltanix.Activities;
+using Xamarin.Forms;
+using Android.Text;
+using Java.Time;
+using DAlert = Android.App.AlertDialog;
+using static Android.App.ActionBar;
+using peltanix.Droid.Controls;
+using Android.Views.InputMethods;
+using Java.Nio.Channels;
+using System.Security.Cryptography;
+
+namespace peltanix.Droid.Controls
+{
+    public class DroidSignaturePadRenderer : ViewRenderer<JalvevikSignaturePad, SignaturePadView>
+    {
+        private Context CurrentContext => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+
+        public DroidSignaturePadRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<JalvevikSignaturePad> e)
+        {
+            base.OnElementChanged(e);
+
+            // Builds the native pad only on first attachment; a reused renderer keeps its existing
+            // control, so the element's image and blank-check delegates stay bound to it.
+            if (Control == null && e.OldElement == null)
+            {
+                // The pad is created on the application context of the current activity, not the
+                // renderer's own context.
+                var control = new SignaturePadView(CurrentContext.ApplicationContext);
+                // Hands the element delegates to read the drawn image and blank state, so shared
+                // code can query the native pad.
+                Element.SetInternals(control.GetImage);
+                Element.SetInternalsBlank(control.GetIsBlank);
+                SetNativeControl(control);
+            }
+        }
+    }
+}
