@@ -19,7 +19,7 @@ namespace peltanix
         private MainViewModel _vm;
         private BelegViewModel _beleg;
         private Page _page;
-        private ComtechSignaturePad _signaturePad;
+        private JalvevikSignaturePad _signaturePad;
 
         private string _notificationEmail;
         private bool _showKundenEmail;
@@ -49,17 +49,17 @@ namespace peltanix
             }
 
             // Desktop and tablet get the large signature layout and every other idiom gets the
-            // phone layout; both pages expose a pad named comtechSignaturePad.
+            // phone layout; both pages expose a pad named jalvevikSignaturePad.
             if(Device.Idiom == TargetIdiom.Desktop || Device.Idiom == TargetIdiom.Tablet)
             {
                 var page = new BelegSignaturePage();
-                _signaturePad = page.comtechSignaturePad;
+                _signaturePad = page.jalvevikSignaturePad;
                 _page = page;
             }
             else
             {
                 var page = new Views.Handy.BelegSignaturePageHandy();
-                _signaturePad = page.comtechSignaturePad;
+                _signaturePad = page.jalvevikSignaturePad;
                 _page = page;
             }
             _page.BindingContext = this;

@@ -6,12 +6,9 @@ using Xamarin.Forms;
 using System.Linq;
 using System.Windows.Input;
 
-using peltanix.Models;
 using peltanix.Helpers;
-using peltanix.Services;
 
 using peltanix.Views;
-using peltanix.ViewModels;
 
 namespace peltanix
 {
@@ -310,7 +307,7 @@ namespace peltanix
 
             if (SelectedTaetigkeitIndex != -1)
             {
-                List<ZulageVorlage> zulagenVorlagen = await _cloudService.GetZulageVorlagenByTaetigkeitIdAsync(_cloudService.Taetigkeiten[SelectedTaetigkeitIndex].Id);
+                var zulagenVorlagen = await _cloudService.GetZulageVorlagenByTaetigkeitIdAsync(_cloudService.Taetigkeiten[SelectedTaetigkeitIndex].Id);
                 foreach (ZulageVorlage zulageVorlage in zulagenVorlagen)
                 {
                     ZulageVorlageModel zulageVorlageModel = new ZulageVorlageModel(zulageVorlage);
@@ -378,7 +375,7 @@ namespace peltanix
 
         private async Task LoadZulagenAsync(Arbeitszeit arbeitszeit)
         {
-            List<Zulage> zulagen = await _cloudService.GetZulagenByArbeitszeitIdAsync(arbeitszeit.Id);
+            var zulagen = await _cloudService.GetZulagenByArbeitszeitIdAsync(arbeitszeit.Id);
             foreach (Zulage zulage in zulagen)
             {
                 ZulageVorlageModel zulageVorlage = ZulageVorlagen.Where(zvl => zvl.Id == zulage.ZulageVorlageId).FirstOrDefault();

@@ -10,7 +10,7 @@ using peltanix.Views;
 using PCLStorage;
 using System.Net;
 using peltanix.Helpers;
-using peltanix.Helpers.ErrorCodes;
+using static peltanix.Helpers.ErrorCodes;
 using peltanix.Views.Handy;
 using peltanix.Model;
 using Plugin.Geolocator.Abstractions;
@@ -336,7 +336,7 @@ namespace peltanix
             messageClass.OnCompleted += delegate (bool accept) {
                 if (accept)
                 {
-                    new EditCreateBelegViewModel(_navi, this, obj as BelegViewModel, "", duplizieren: true);
+                    new EditCreateBelegViewModel(_navi, this, obj as BelegViewModel, "", copy: true);
                 }
             };
             MessagingCenter.Send(Application.Current, "ShowAlert", messageClass);

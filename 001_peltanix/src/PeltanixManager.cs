@@ -7,7 +7,6 @@ using PCLStorage;
 using System.Diagnostics;
 using static peltanix.Helpers.ErrorCodes;
 using System.Linq;
-using peltanix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using System.Collections.ObjectModel;

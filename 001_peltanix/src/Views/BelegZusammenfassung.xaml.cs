@@ -3,9 +3,6 @@ namespace peltanix.Views
     using System;
     using System.Threading.Tasks;
 
-    using peltanix.Interface;
-    using peltanix.ViewModels;
-
     using Plugin.Media;
     using Plugin.Media.Abstractions;
 

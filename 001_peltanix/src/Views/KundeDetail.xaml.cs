@@ -1,4 +1,3 @@
-using peltanix.ViewModels;
 using Xamarin.Forms;
 
 namespace peltanix.Views

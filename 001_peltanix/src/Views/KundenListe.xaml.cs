@@ -3,7 +3,6 @@ namespace peltanix.Views
     /// <summary>
     /// Kundenliste.
     /// </summary>
-	[Xamarin.Forms.Xaml.XamlFilePath("Views\\KundenListe.xaml")]
 	public partial class KundenListe : BasePage
 	{
 		public KundenListe()

@@ -1,8 +1,4 @@
 using peltanix.Converters;
-using peltanix.Data;
-using peltanix.Models.TourRouting;
-using peltanix.Utility;
-using peltanix.ViewModels;
 using Plugin.ExternalMaps;
 using Plugin.ExternalMaps.Abstractions;
 using Xamarin.Forms;

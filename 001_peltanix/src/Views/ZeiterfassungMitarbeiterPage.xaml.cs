@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using peltanix.ViewModels;
 
 namespace peltanix.Views
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using peltanix.ViewModels;
 using peltanix.Converters;
 
 namespace peltanix.Views.Handy

@@ -1,4 +1,3 @@
-using peltanix.Models;
 using MvvmHelpers;
 using Plugin.Media;
 using System;

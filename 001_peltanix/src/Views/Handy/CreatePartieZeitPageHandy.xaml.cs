@@ -10,6 +10,27 @@ namespace peltanix.Views.Handy {
         private static readonly Color AccentColor = Color.FromRgb(62, 120, 179);
         private static readonly Color AccentBackgroundColor = Color.FromRgb(207, 223, 239);
 
+        public Picker taetigkeitPicker;
+        private Grid mainGrid;
+        private StackLayout MainStackLayout;
+
+        public CreatePartieZeitPageHandy() {
+            InitializeComponent();
+
+            // Tätigkeit-Picker
+            taetigkeitPicker = new Picker {
+                Title = "Tätigkeit",
+                WidthRequest = 300
+            };
+            // The binding path is resolved against the page's BindingContext. If
+            // SelectedZeiteintrag is null, nothing gets selected.
+            taetigkeitPicker.SetBinding(Picker.SelectedIndexProperty, "SelectedZeiteintrag.SelectedTaetigkeitIndex");
+
+            // Column 1, row 1 of mainGrid; this must come after InitializeComponent, since
+            // mainGrid is only assigned once InitializeComponent has built the page.
+            mainGrid.Children.Add(taetigkeitPicker, 1, 1);
+        }
+
         /// <summary>
         /// Row 5 holds both time modes: a full day hides all time inputs, and otherwise the hours
         /// flag shows either the start/end pickers or the plain hours field.
@@ -320,6 +341,201 @@ namespace peltanix.Views.Handy {
             behavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding(commandPath));
             behavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
             return behavior;
+        }
+
+        // Item templates of the employee list and the four allowance lists, in the order the page
+        // uses them.
+        private object CreateZeitCell() {
+            return CreateMitarbeiterTemplate().CreateContent();
+        }
+
+        private object CreateZuschlagCell() {
+            return CreatePositionTemplate().CreateContent();
+        }
+
+        private object CreateManuellCell() {
+            return new KilometerTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+        }
+
+        private object CreateFixCell() {
+            return new SelectionTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+        }
+
+        private object CreateFixNachtCell() {
+            return new SecondSelectionTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+        }
+
+        DataTemplate CreateMitarbeiterTemplate() {
+            // A fresh label is built for every cell the list creates.
+            return new DataTemplate(() => {
+                var nameLabel = new Label {
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                nameLabel.SetBinding(Label.TextProperty, "MitarbeiterName");
+
+                return new ViewCell { View = nameLabel };
+            });
+        }
+
+        DataTemplate CreatePositionTemplate() {
+            return new DataTemplate(() => {
+                var rowLayout = new StackLayout {
+                    Orientation = StackOrientation.Horizontal
+                };
+
+                var selectedImage = new Image {
+                    Margin = new Thickness(10, 0, 0, 0),
+                    VerticalOptions = LayoutOptions.Center
+                };
+                selectedImage.SetBinding(Image.SourceProperty, new Binding("Selected", converter: FindConverter("SelectedToImage")));
+                rowLayout.Children.Add(selectedImage);
+
+                // NoWrap keeps a long description on one line so the row height stays fixed.
+                var bezeichnungLabel = new Label {
+                    VerticalTextAlignment = TextAlignment.Center,
+                    LineBreakMode = LineBreakMode.NoWrap
+                };
+                bezeichnungLabel.SetBinding(Label.TextProperty, "Bezeichnung");
+                rowLayout.Children.Add(bezeichnungLabel);
+
+                var mengeEntry = new NumericEntry {
+                    Keyboard = Keyboard.Numeric,
+                    VerticalOptions = LayoutOptions.Center,
+                    WidthRequest = 60
+                };
+                // DoubleToString converts between the double Menge and the entry text in both
+                // directions.
+                mengeEntry.SetBinding(Entry.TextProperty, new Binding("Menge", converter: FindConverter("DoubleToString")));
+                // Binds IsEnabled straight to Selected, so the hours field is editable only while
+                // its item is ticked; unticking disables it but leaves the entered Menge value in
+                // place.
+                mengeEntry.SetBinding(VisualElement.IsEnabledProperty, "Selected");
+                rowLayout.Children.Add(mengeEntry);
+
+                var unitLabel = new Label {
+                    Text = "h",
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                rowLayout.Children.Add(unitLabel);
+
+                return new ViewCell { View = rowLayout };
+            });
+        }
+
+        /// <summary>
+        /// Looks in the page's own resources first, then the application's, so a page-level
+        /// converter shadows an app-wide one with the same key. Returns null when the key is
+        /// missing or the resource is not an IValueConverter, and the binding then passes the raw
+        /// value through.
+        /// </summary>
+        IValueConverter FindConverter(string key) {
+            object value;
+            if (Resources != null && Resources.TryGetValue(key, out value))
+                return value as IValueConverter;
+            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+                return value as IValueConverter;
+            return null;
+        }
+
+        private sealed partial class KilometerTemplate {
+            internal object[] parentValues;
+            internal CreatePartieZeitPageHandy root;
+
+            internal object LoadDataTemplate() {
+                var image = new Image();
+                image.SetBinding(Image.SourceProperty, new Binding("Selected", converter: root.FindConverter("SelectedToImage")));
+                image.Margin = new Thickness(10, 0, 0, 0);
+                image.VerticalOptions = LayoutOptions.Center;
+
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Bezeichnung");
+                label.VerticalTextAlignment = TextAlignment.Center;
+                // NoWrap keeps each row to a single line; long labels are clipped rather than
+                // growing the cell.
+                label.LineBreakMode = LineBreakMode.NoWrap;
+
+                var entry = new NumericEntry();
+                // Menge shows as text through the DoubleToString converter; NumericEntry with the
+                // numeric keyboard keeps input to a number.
+                entry.SetBinding(Entry.TextProperty, new Binding("Menge", converter: root.FindConverter("DoubleToString")));
+                entry.Keyboard = Keyboard.Numeric;
+                // The kilometre field is editable only while the row's Selected is true, the same
+                // flag that drives the tick image.
+                entry.SetBinding(VisualElement.IsEnabledProperty, "Selected");
+                entry.VerticalOptions = LayoutOptions.Center;
+                // Fixed width keeps the km unit label aligned across rows instead of shifting with
+                // the typed value.
+                entry.WidthRequest = 60D;
+
+                var unitLabel = new Label {
+                    Text = "km",
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+
+                var layout = new StackLayout { Orientation = StackOrientation.Horizontal };
+                layout.Children.Add(image);
+                layout.Children.Add(label);
+                layout.Children.Add(entry);
+                layout.Children.Add(unitLabel);
+
+                return new ViewCell { View = layout };
+            }
+        }
+
+        /// <summary>
+        /// Row with tick image and label only; SecondSelectionTemplate builds the same layout for
+        /// the other list.
+        /// </summary>
+        private sealed class SelectionTemplate {
+            internal object[] parentValues;
+            internal CreatePartieZeitPageHandy root;
+
+            public SelectionTemplate() {
+            }
+
+            internal object LoadDataTemplate() {
+                var image = new Image();
+                image.SetBinding(Image.SourceProperty, new Binding("Selected", converter: root.FindConverter("SelectedToImage")));
+                image.Margin = new Thickness(10, 0, 0, 0);
+                image.VerticalOptions = LayoutOptions.Center;
+
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Bezeichnung");
+                label.VerticalTextAlignment = TextAlignment.Center;
+                label.LineBreakMode = LineBreakMode.NoWrap;
+
+                var layout = new StackLayout { Orientation = StackOrientation.Horizontal };
+                layout.Children.Add(image);
+                layout.Children.Add(label);
+
+                return new ViewCell { View = layout };
+            }
+        }
+
+        private sealed class SecondSelectionTemplate {
+            internal object[] parentValues;
+            internal CreatePartieZeitPageHandy root;
+
+            public SecondSelectionTemplate() {
+            }
+
+            internal object LoadDataTemplate() {
+                var image = new Image();
+                image.SetBinding(Image.SourceProperty, new Binding("Selected", converter: root.FindConverter("SelectedToImage")));
+                image.Margin = new Thickness(10, 0, 0, 0);
+                image.VerticalOptions = LayoutOptions.Center;
+
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Bezeichnung");
+                label.VerticalTextAlignment = TextAlignment.Center;
+                label.LineBreakMode = LineBreakMode.NoWrap;
+
+                var layout = new StackLayout { Orientation = StackOrientation.Horizontal };
+                layout.Children.Add(image);
+                layout.Children.Add(label);
+
+                return new ViewCell { View = layout };
+            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using peltanix.Views.Partials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
