@@ -1358,7 +1358,7 @@ namespace peltanix
                                 // Both times are compared in UTC. The newer side wins, and after
                                 // the transfer the local time is set to the blob's time again.
                                 DateTime serverModified = lastModifySynce.Value.UtcDateTime;
-                                var localPath = StorageHelper.GetLocalBelegDokumentPath(b);
+                                var localPath = System.IO.Path.Combine(localStorage.Path, StorageHelper.GetLocalBelegDokumentPath(b));
                                 DateTime localModified = DependencyService.Get<IOpenFile>().GetFileLastModified(localPath);
                                 // wenn dateien nicht gleich alt sind (auch zeitzone beachten)
                                 if (localModified != serverModified)

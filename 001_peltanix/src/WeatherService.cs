@@ -10,7 +10,7 @@ namespace peltanix
 {
     public class WeatherService : IWeatherService
     {
-        static string weatherHost = "http://api.openweathermap.org";
+        static string weatherHost = Environment.GetEnvironmentVariable("PELTANIX_WEATHER_HOST") ?? "http://api.openweathermap.org";
 
     /// <summary>
     /// The connectivity check runs first, so the one-second reachability probe on port 80 is

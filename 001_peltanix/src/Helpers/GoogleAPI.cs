@@ -20,7 +20,7 @@ namespace peltanix.Helpers
                 return -1;
             using (var client = new System.Net.Http.HttpClient())
             {
-                client.BaseAddress = new Uri("https://maps.googleapis.com");
+                client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("PELTANIX_MAPS_HOST") ?? "https://maps.googleapis.com");
                 // language=de-AT affects only the text fields; just the numeric metre value is
                 // used.
                 var response = await client.GetAsync($"maps/api/distancematrix/json?origins={origins}&destinations={destination}&language=de-AT&key=YOUR_GOOGLE_MAPS_API_KEY", cancelToken);

@@ -5,16 +5,12 @@ using Xamarin.Forms.Platform.Android;
 using peltanix.Controls;
 using DXamarin = Xamarin.Forms;
 
-using peltanix.Activities;
 using Xamarin.Forms;
 using Android.Text;
-using Java.Time;
-using DAlert = Android.App.AlertDialog;
-using static Android.App.ActionBar;
 using peltanix.Droid.Controls;
-using Android.Views.InputMethods;
-using Java.Nio.Channels;
 using System.Security.Cryptography;
+
+[assembly: ExportRenderer(typeof(JalvevikSignaturePad), typeof(DroidSignaturePadRenderer))]
 
 namespace peltanix.Droid.Controls
 {

@@ -1,5 +1,8 @@
 using Android.Text;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(peltanix.Controls.NumericEntry), typeof(peltanix.Droid.Controls.NumericEntryDroid))]
 
 namespace peltanix.Droid.Controls
 {
