@@ -1,6 +1,7 @@
 // Stand-in for the Azure Mobile Apps client, written for this app: how items become JSON. Properties
 // marked [UpdatedAt], [Version], [CreatedAt] get the system names, read-only properties are left out,
-// DateTime values go out as ISO 8601 UTC and come back as local time.
+// DateTime and DateTimeOffset values go out as ISO 8601 UTC (as the server writes them); DateTime
+// values come back as local time.
 using System;
 using System.Globalization;
 using System.IO;
@@ -77,16 +78,21 @@ namespace Microsoft.WindowsAzure.MobileServices
     {
         public override bool CanConvert(Type objectType)
         {
-            return objectType == typeof(DateTime) || objectType == typeof(DateTime?);
+            return objectType == typeof(DateTime) || objectType == typeof(DateTime?)
+                || objectType == typeof(DateTimeOffset) || objectType == typeof(DateTimeOffset?);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            writer.WriteValue(((DateTime)value).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture));
+            var utc = value is DateTimeOffset offset ? offset.UtcDateTime : ((DateTime)value).ToUniversalTime();
+            writer.WriteValue(utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (objectType == typeof(DateTimeOffset) || objectType == typeof(DateTimeOffset?))
+                return reader.Value is string text ? DateTimeOffset.Parse(text, CultureInfo.InvariantCulture)
+                    : reader.Value is DateTime date ? new DateTimeOffset(date) : reader.Value;
             switch (reader.Value)
             {
                 case DateTime d:

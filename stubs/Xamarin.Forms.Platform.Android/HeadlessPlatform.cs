@@ -47,6 +47,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<Exception> Unhandled = new List<Exception>();
         private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> Renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         private static readonly ConditionalWeakTable<Page, object> Hooked = new ConditionalWeakTable<Page, object>();
+        private static readonly ConditionalWeakTable<ListView, object> ShownLists = new ConditionalWeakTable<ListView, object>();
         private static bool _initialized;
 
         /// <summary>The activity given to Forms.Init; renderers are created with it as their context.</summary>
@@ -275,6 +276,13 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        private static Task<bool> NextTurn()
+        {
+            var done = new TaskCompletionSource<bool>();
+            MainLoop.Post(() => done.SetResult(true));
+            return done.Task;
+        }
+
         // True if the page is on screen: each parent shows it and the application has it on top.
         private static bool IsShown(Page page)
         {
@@ -304,6 +312,9 @@ namespace Xamarin.Forms.Platform.Android
             switch (page)
             {
                 case NavigationPage navigation:
+                    // As on Android, a push or pop completes after its transition: on a later turn of the loop.
+                    ((INavigationPageController)navigation).PushRequested += (s, e) => e.Task = NextTurn();
+                    ((INavigationPageController)navigation).PopRequested += (s, e) => e.Task = NextTurn();
                     navigation.Pushed += (s, e) =>
                     {
                         if (!IsShown(navigation))
@@ -373,8 +384,36 @@ namespace Xamarin.Forms.Platform.Android
                     renderer.SetElement(visual);
                 }
             }
+            if (element is ListView list)
+                ShowRows(list);
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);
+        }
+
+        // A shown list shows its rows, now and whenever its items change: the cells are made from its item
+        // (and group header) templates, as Android's list adapter does for the rows on screen.
+        private static void ShowRows(ListView list)
+        {
+            var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            if (!ShownLists.TryGetValue(list, out _))
+            {
+                ShownLists.Add(list, new object());
+                rows.CollectionChanged += (s, e) => ShowRows(list);
+                rows.GroupedCollectionChanged += (s, e) => ShowRows(list);
+            }
+            for (var i = 0; i < rows.Count; i++)
+            {
+                ShowCell(rows[i]);
+                if (list.IsGroupingEnabled)
+                    foreach (var cell in rows.GetGroup(i))
+                        ShowCell(cell);
+            }
+        }
+
+        private static void ShowCell(Cell cell)
+        {
+            if (cell is ViewCell viewCell && viewCell.View != null)
+                Attach(viewCell.View);
         }
     }
 }

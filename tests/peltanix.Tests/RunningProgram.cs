@@ -61,6 +61,21 @@ namespace peltanix.Tests
         protected async Task StartAsync(string idiom = "Tablet")
         {
             await StartBackendAsync();
+            await StartAppAsync(idiom);
+        }
+
+        /// <summary>
+        /// Stops the app and starts it again on another device (a new app data folder) with the same backend.
+        /// </summary>
+        protected async Task StartOnNewDeviceAsync(string idiom = "Tablet")
+        {
+            StopApp();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(DataFolder, Guid.NewGuid().ToString("N"))).FullName);
+            await StartAppAsync(idiom);
+        }
+
+        private async Task StartAppAsync(string idiom)
+        {
             Environment.SetEnvironmentVariable("PELTANIX_IDIOM", idiom);
             await OnMainLoop(() => new MainActivity().PerformCreate(null));
             App = (App)Application.Current;
@@ -96,6 +111,26 @@ namespace peltanix.Tests
         }
 
         /// <summary>
+        /// Starts a sync (by default a tap on "Synchronisieren") and waits until it has finished.
+        /// </summary>
+        protected async Task SyncAsync(Action start = null)
+        {
+            var finished = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var listener = new object();
+            MessagingCenter.Subscribe<ViewModelBase>(listener, "SyncFinished", sender => finished.TrySetResult(true));
+            try
+            {
+                await OnMainLoop(start ?? (() => Main.Sync.Execute(null)));
+                await finished.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<ViewModelBase>(listener, "SyncFinished");
+            }
+            await WaitFor(() => !Main.IsBusy);
+        }
+
+        /// <summary>
         /// The page on top of the navigation stack the view models push onto.
         /// </summary>
         protected Page TopPage()
@@ -109,15 +144,20 @@ namespace peltanix.Tests
         public override void Dispose()
         {
             Backend?.StopAsync().GetAwaiter().GetResult();
+            StopApp();
+            base.Dispose();
+            Assert.Empty(HeadlessPlatform.UnhandledExceptions);
+        }
+
+        private void StopApp()
+        {
             if (Main != null)
             {
-                // The next test's app must be the only one that answers these messages.
+                // The next app must be the only one that answers these messages.
                 MessagingCenter.Unsubscribe<Application, DisplayAlertMessage>(App, "ShowAlert");
                 MessagingCenter.Unsubscribe<Application, DisplayAlertMessage>(App, "ShowActionSheet");
                 MessagingCenter.Unsubscribe<ViewModelBase>(Main, "SyncFinished");
             }
-            base.Dispose();
-            Assert.Empty(HeadlessPlatform.UnhandledExceptions);
         }
 
         private static void StartAzurite()
