@@ -405,6 +405,9 @@ namespace peltanix
             get { return _weather == null ? string.Empty : _weather.Temperature.ToString("0") + " °C"; }
         }
 
+        /// <summary>
+        /// MainViewModel sets it from a background task, so the list row is told on the UI thread.
+        /// </summary>
         public string DrivingDirections
         {
             get { return _drivingDirections; }
@@ -413,7 +416,7 @@ namespace peltanix
                 if (_drivingDirections != value)
                 {
                     _drivingDirections = value;
-                    OnPropertyChanged();
+                    Device.BeginInvokeOnMainThread(() => OnPropertyChanged(nameof(DrivingDirections)));
                 }
             }
         }
@@ -1325,33 +1328,9 @@ namespace peltanix
             get { return _takeFoto ?? (_takeFoto = new RelayCommand(TakeFotoExecute)); }
         }
 
-        public async void TakeFotoExecute(object obj)
+        public void TakeFotoExecute(object obj)
         {
-            if (IsBusy)
-                return;
-            IsBusy = true;
-
-            try
-            {
-                await CrossMedia.Current.Initialize();
-                if (CrossMedia.Current.IsCameraAvailable)
-                {
-                    var foto = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions());
-                    if (foto != null)
-                    {
-                        using (var stream = foto.GetStream())
-                        {
-                            await AddBelegDokumentAsync(foto.Path, stream, DateTime.Now);
-                        }
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                NavigationHelper.ShowExceptionMessage(ErrorCode.CM_ERROR_UNKNOWNERROR, e);
-            }
-
-            IsBusy = false;
+            AddFoto(() => CrossMedia.Current.IsCameraAvailable ? CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions()) : Task.FromResult<MediaFile>(null));
         }
 
         RelayCommand _selectFoto;
@@ -1360,7 +1339,15 @@ namespace peltanix
             get { return _selectFoto ?? (_selectFoto = new RelayCommand(SelectFotoExecute)); }
         }
 
-        public async void SelectFotoExecute(object obj)
+        public void SelectFotoExecute(object obj)
+        {
+            AddFoto(() => CrossMedia.Current.PickPhotoAsync());
+        }
+
+        /// <summary>
+        /// The photo from the camera or the gallery becomes an attachment; null means cancelled.
+        /// </summary>
+        private async void AddFoto(Func<Task<MediaFile>> foto)
         {
             if (IsBusy)
                 return;
@@ -1369,12 +1356,12 @@ namespace peltanix
             try
             {
                 await CrossMedia.Current.Initialize();
-                var foto = await CrossMedia.Current.PickPhotoAsync();
-                if (foto != null)
+                var datei = await foto();
+                if (datei != null)
                 {
-                    using (var stream = foto.GetStream())
+                    using (var stream = datei.GetStream())
                     {
-                        await AddBelegDokumentAsync(foto.Path, stream, DateTime.Now);
+                        await AddBelegDokumentAsync(datei.Path, stream, DateTime.Now);
                     }
                 }
             }

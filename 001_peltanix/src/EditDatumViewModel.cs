@@ -66,9 +66,9 @@ namespace peltanix
             }
             else
             {
-                DateTime temp = TimeHelper.IncrementTime(DateTime.Now);
+                DateTime temp = StartDate + StartTime;
                 EndDate = temp.Date;
-                // The default end is two hours after that start. Near midnight the TimeSpan can
+                // The default end is two hours after the start. Near midnight the TimeSpan can
                 // pass 24 hours; adding it back to the date in SaveExecute rolls over to the next
                 // day.
                 EndTime = temp.TimeOfDay.Add(TimeSpan.FromHours(2));
