@@ -1031,32 +1031,21 @@ namespace peltanix
                 return;
             }
 
-            var message = new DisplayAlertMessage
+            ConfirmDelete("Möchten Sie diese Arbeitszeit wirklich löschen?", async () =>
             {
-                Title = "Löschen",
-                Message = "Möchten Sie diese Arbeitszeit wirklich löschen?",
-                Accept = "Löschen",
-                Cancel = "Nicht löschen"
-            };
-            message.OnCompleted += async (accept) =>
-            {
-                if (accept)
+                await _cloudService.DeleteArbeitszeitAsync(arbeitszeit.Arbeitszeit);
+                Arbeitszeiten.Remove(arbeitszeit);
+                if (SelectedArbeitszeit == arbeitszeit)
                 {
-                    await _cloudService.DeleteArbeitszeitAsync(arbeitszeit.Arbeitszeit);
-                    Arbeitszeiten.Remove(arbeitszeit);
-                    if (SelectedArbeitszeit == arbeitszeit)
-                    {
-                        SelectedArbeitszeit = null;
-                    }
-                    OnArbeitszeitenChanged();
-                    if (InArbeit && !Arbeitszeiten.Any(a => !a.Bis.HasValue))
-                    {
-                        InArbeit = false;
-                        await SaveBelegExecute();
-                    }
+                    SelectedArbeitszeit = null;
                 }
-            };
-            MessagingCenter.Send<Application, DisplayAlertMessage>(Application.Current, "ShowAlert", message);
+                OnArbeitszeitenChanged();
+                if (InArbeit && !Arbeitszeiten.Any(a => !a.Bis.HasValue))
+                {
+                    InArbeit = false;
+                    await SaveBelegExecute();
+                }
+            });
 
             IsBusy = false;
         }
@@ -1223,29 +1212,18 @@ namespace peltanix
                 return;
             IsBusy = true;
 
-            var message = new DisplayAlertMessage
+            ConfirmDelete("Möchten Sie diese Belegzeile wirklich löschen?", async () =>
             {
-                Title = "Löschen",
-                Message = "Möchten Sie diese Belegzeile wirklich löschen?",
-                Accept = "Löschen",
-                Cancel = "Nicht löschen"
-            };
-            message.OnCompleted += async (accept) =>
-            {
-                if (accept)
+                belegzeile.Belegzeile.DeletedMonteur = true;
+                await _cloudService.SaveBelegzeileAsync(belegzeile.Belegzeile);
+                belegzeile.SetChanged(false);
+                Belegzeilen.Remove(belegzeile);
+                if (SelectedBelegzeile == belegzeile)
                 {
-                    belegzeile.Belegzeile.DeletedMonteur = true;
-                    await _cloudService.SaveBelegzeileAsync(belegzeile.Belegzeile);
-                    belegzeile.SetChanged(false);
-                    Belegzeilen.Remove(belegzeile);
-                    if (SelectedBelegzeile == belegzeile)
-                    {
-                        SelectedBelegzeile = null;
-                    }
-                    OnBelegzeilenChanged();
+                    SelectedBelegzeile = null;
                 }
-            };
-            MessagingCenter.Send<Application, DisplayAlertMessage>(Application.Current, "ShowAlert", message);
+                OnBelegzeilenChanged();
+            });
 
             IsBusy = false;
         }
@@ -1510,10 +1488,29 @@ namespace peltanix
                 return;
             IsBusy = true;
 
+            ConfirmDelete("Möchten Sie diesen Anhang wirklich löschen?", async () =>
+            {
+                await _cloudService.DeleteBelegDokumentAsync(dokument.BelegDokument);
+                Bilder.Remove(dokument);
+                if (SelectedFoto == dokument)
+                {
+                    SelectedFoto = null;
+                }
+                OnPropertyChanged(nameof(Bilder));
+            });
+
+            IsBusy = false;
+        }
+
+        /// <summary>
+        /// Asks before deleting; the deletion runs only on "Löschen".
+        /// </summary>
+        private static void ConfirmDelete(string frage, Func<Task> loeschen)
+        {
             var message = new DisplayAlertMessage
             {
                 Title = "Löschen",
-                Message = "Möchten Sie diesen Anhang wirklich löschen?",
+                Message = frage,
                 Accept = "Löschen",
                 Cancel = "Nicht löschen"
             };
@@ -1521,18 +1518,10 @@ namespace peltanix
             {
                 if (accept)
                 {
-                    await _cloudService.DeleteBelegDokumentAsync(dokument.BelegDokument);
-                    Bilder.Remove(dokument);
-                    if (SelectedFoto == dokument)
-                    {
-                        SelectedFoto = null;
-                    }
-                    OnPropertyChanged(nameof(Bilder));
+                    await loeschen();
                 }
             };
             MessagingCenter.Send<Application, DisplayAlertMessage>(Application.Current, "ShowAlert", message);
-
-            IsBusy = false;
         }
 
         bool IsBelegDokument(object obj)
