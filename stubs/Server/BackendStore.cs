@@ -224,7 +224,7 @@ namespace Server
             }
         }
 
-        /// <summary>The Benutzer row of the user holding the token, or null.</summary>
+        /// <summary>The Benutzer row of the user holding the token (a row without id when the account has none), or null.</summary>
         public JsonObject UserForToken(string token)
         {
             string oid;
@@ -232,7 +232,7 @@ namespace Server
             {
                 if (token == null || !_tokens.TryGetValue(token, out oid)) return null;
             }
-            return FindBenutzerByOid(oid);
+            return FindBenutzerByOid(oid) ?? new JsonObject { ["oId"] = oid };
         }
 
         string BelegOwner(string belegId)
@@ -258,6 +258,8 @@ namespace Server
         bool IsVisible(string table, JsonObject row, JsonObject user)
         {
             string userId = Str(user, "id");
+            // An account without a Benutzer row owns no rows.
+            if (userId == null && !MasterTables.Contains(table, StringComparer.OrdinalIgnoreCase)) return false;
             switch (table.ToLowerInvariant())
             {
                 case "beleg": return Str(row, "benutzerId") == userId;

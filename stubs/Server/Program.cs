@@ -78,7 +78,8 @@ namespace Server
             return (JsonObject)context.Items["user"];
         }
 
-        // The id token is a JWT (may be unsigned); its payload's oid names the Benutzer.
+        // The id token is a JWT (may be unsigned); its payload's oid names the account. Every account
+        // is signed in, also one without a Benutzer row.
         static IResult Login(BackendStore store, JsonObject body)
         {
             string oid = null;
@@ -91,7 +92,7 @@ namespace Server
             catch (Exception)
             {
             }
-            if (oid == null || store.FindBenutzerByOid(oid) == null)
+            if (oid == null)
                 return Error(401, "Unknown user");
             return Results.Json(new JsonObject
             {

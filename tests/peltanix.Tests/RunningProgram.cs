@@ -56,12 +56,13 @@ namespace peltanix.Tests
         }
 
         /// <summary>
-        /// Starts the backend (and Azurite once), then the app; returns once the first load is done.
+        /// Starts the backend (and Azurite once), then the app; returns once the first load is done
+        /// (or once started holds).
         /// </summary>
-        protected async Task StartAsync(string idiom = "Tablet")
+        protected async Task StartAsync(string idiom = "Tablet", Func<bool> started = null)
         {
             await StartBackendAsync();
-            await StartAppAsync(idiom);
+            await StartAppAsync(idiom, started);
         }
 
         /// <summary>
@@ -74,13 +75,13 @@ namespace peltanix.Tests
             await StartAppAsync(idiom);
         }
 
-        private async Task StartAppAsync(string idiom)
+        private async Task StartAppAsync(string idiom, Func<bool> started = null)
         {
             Environment.SetEnvironmentVariable("PELTANIX_IDIOM", idiom);
             await OnMainLoop(() => new MainActivity().PerformCreate(null));
             App = (App)Application.Current;
             Main = (MainViewModel)(App.MainPage is NavigationPage navigation ? navigation.RootPage : App.MainPage).BindingContext;
-            await WaitFor(() => Main.IsRefreshed && !Main.IsBusy);
+            await WaitFor(started ?? (() => Main.IsRefreshed && !Main.IsBusy));
         }
 
         protected async Task StartBackendAsync()

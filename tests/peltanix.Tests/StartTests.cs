@@ -90,6 +90,7 @@ namespace peltanix.Tests
             await OnMainLoop(() => abschluss.BelegFertigstellen.Execute(null));
             await WaitFor(() => HeadlessPlatform.Questions.Any(q => q.Title == "Keine Unterschrift!"));
             Assert.False(beleg.Abgeschlossen);
+            Assert.Null(await page.jalvevikSignaturePad.GetImageAsync());
 
             var pad = ((DroidSignaturePadRenderer)HeadlessPlatform.GetRenderer(page.jalvevikSignaturePad)).Control;
             await OnMainLoop(() =>

@@ -47,6 +47,22 @@ namespace peltanix.Tests
         }
 
         [Fact]
+        public async Task UnknownAccount_IsSignedIn_EachSyncEndsAskingNoValidUserOnceWithNoOrders()
+        {
+            Environment.SetEnvironmentVariable("PELTANIX_USER_OID", "33333333-3333-3333-3333-333333333333");
+            await StartAsync(started: () => Main.HasAppeared && !Main.IsBusy);
+            Assert.True(Settings.HasSynced && Settings.HasStammSynced);
+            int asked = HeadlessPlatform.Questions.Count(q => q.Title == "Kein gültiger Benutzer!");
+
+            await SyncAsync();
+
+            Assert.Equal(asked + 1, HeadlessPlatform.Questions.Count(q => q.Title == "Kein gültiger Benutzer!"));
+            Assert.Empty(Main.BelegListe);
+            Assert.Empty(await OnMainLoop(() => Cloud.GetBelegeAsync()));
+            Assert.Equal(8, Cloud.Artikelstamm.Count);
+        }
+
+        [Fact]
         public async Task NextSync_PushesTheDevicesChangesAndPullsTheServers()
         {
             await StartAsync();

@@ -33,7 +33,7 @@ namespace peltanix.Controls
         }
 
         /// <summary>
-        /// The drawing as PNG, or null without a renderer.
+        /// The drawing as PNG, or null while nothing was drawn or without a renderer.
         /// </summary>
         public Task<Stream> GetImageAsync()
         {

@@ -9,7 +9,7 @@ namespace peltanix.Droid.Controls
 {
     /// <summary>
     /// The native signature pad: records the strokes drawn with the finger and hands them out as a
-    /// PNG on a white background.
+    /// PNG on a white background (none while nothing was drawn).
     /// </summary>
     public class SignaturePadView : View
     {
@@ -53,6 +53,8 @@ namespace peltanix.Droid.Controls
 
         public Stream GetImage()
         {
+            if (GetIsBlank())
+                return null;
             using (var bitmap = Bitmap.CreateBitmap(Width > 0 ? Width : DefaultWidth, Height > 0 ? Height : DefaultHeight, Bitmap.Config.Argb8888))
             {
                 var canvas = new Canvas(bitmap);
