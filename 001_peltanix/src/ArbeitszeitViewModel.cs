@@ -563,6 +563,9 @@ namespace peltanix
                         CalculateStunden();
                     }
                     OnPropertyChanged();
+                    OnPropertyChanged("GridStunden");
+                    OnPropertyChanged("GridZeitraum");
+                    OnPropertyChanged("ShowVonBisZeit");
                 }
             }
         }

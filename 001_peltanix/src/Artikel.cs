@@ -101,7 +101,7 @@ namespace peltanix
         {
             get
             {
-                return Bezeichnung.Replace("\n", " ").Replace("\r", " ");
+                return (Bezeichnung ?? string.Empty).Replace("\n", " ").Replace("\r", " ");
             }
         }
 

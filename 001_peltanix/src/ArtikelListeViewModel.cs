@@ -79,7 +79,9 @@ namespace peltanix
             }
 
             // Debounce: suggestions are rebuilt only after the text has been still for over 200
-            // ms; the timer checks every 200 ms for the page's lifetime.
+            // ms; the timer checks every 200 ms for the page's lifetime. Without a document the
+            // page is this view model's only user, so the timer ends once the page has been closed.
+            bool gezeigt = false;
             Device.StartTimer(TimeSpan.FromMilliseconds(200), () => {
                 if (!_hasSuggested)
                 {
@@ -91,7 +93,8 @@ namespace peltanix
                         _hasSuggested = true;
                     }
                 }
-                return true;
+                gezeigt = gezeigt || _page.Parent != null;
+                return _beleg != null || !gezeigt || _page.Parent != null;
             });
 
 
@@ -305,7 +308,7 @@ namespace peltanix
                 .Where(t => (t.SearchString.ToLower().Contains(" " + _searchText) || t.SearchString.ToLower().StartsWith(_searchText)))
                 .Select(t => t.SearchString))
             {
-                int start = a.ToLower().IndexOf(_searchText);
+                int start = a.ToLower().StartsWith(_searchText) ? 0 : a.ToLower().IndexOf(" " + _searchText) + 1;
                 int end;
 
                 if ((start + _searchText.Length + 1) > a.Length)
@@ -507,6 +510,13 @@ namespace peltanix
 
         public async Task SaveExecute()
         {
+            // A second tap while the first save runs adds nothing.
+            if (IsBusy)
+            {
+                return;
+            }
+            IsBusy = true;
+
             var selected = Artikel.Where(x => x.Selected);
             foreach (var a in selected)
             {
@@ -519,6 +529,7 @@ namespace peltanix
             // Clearing the text also empties the list, so the next open starts fresh.
             SearchText = String.Empty;
             await _navi.PopAsync();
+            IsBusy = false;
         }
 
 

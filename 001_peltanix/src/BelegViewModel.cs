@@ -465,8 +465,7 @@ namespace peltanix
             }
 
             var ziel = HasLieferadresse ? Zeilen(", ", LiefAdr1, Verbinde(LiefPLZ, LiefOrt)) : Zeilen(", ", ReAdr1, Verbinde(RePLZ, ReOrt));
-            // GoogleAPI puts the destination into the query unencoded.
-            var distanz = await GoogleAPI.GetDrivingDistance(_parent.CurrentLatitude + "," + _parent.CurrentLongitude, Uri.EscapeDataString(ziel));
+            var distanz = await GoogleAPI.GetDrivingDistance(_parent.CurrentLatitude + "," + _parent.CurrentLongitude, ziel);
 
             if (distanz < 0)
             {

@@ -184,8 +184,9 @@ namespace peltanix
                     OnPropertyChanged("Menge");
                     OnPropertyChanged("ZeilensummeVKB");
                     OnPropertyChanged("ZeilensummeVKN");
-                    // The parent's gross total depends on every line's quantity, so it has to be
+                    // The parent's totals depend on every line's quantity, so they have to be
                     // refreshed here as well.
+                    Parent.OnPropertyChanged("GesamtVKN");
                     Parent.OnPropertyChanged("GesamtVKB");
                     this.SetChanged(true, "Menge");
                 }
@@ -267,6 +268,7 @@ namespace peltanix
                     }
                     OnPropertyChanged("VKN");
                     OnPropertyChanged("VKB");
+                    OnPropertyChanged("Faktor1");
                     OnPropertyChanged("ZeilensummeVKN");
                     OnPropertyChanged("ZeilensummeVKB");
                     OnPropertyChanged("GesamtVKB");
@@ -291,10 +293,21 @@ namespace peltanix
                 {
                     _belegzeile.VKB = value;
                     // This is the reverse of the net setter. Example: gross 12.00 gives net 10.00.
-                    // Neither Faktor1 nor any totals are refreshed here.
+                    // Faktor1 and the totals are refreshed as there.
                     _belegzeile.VKN = Math.Round(value / 1.2, 2);
+                    if (EP != 0)
+                    {
+                        _belegzeile.Faktor1 = Math.Round(_belegzeile.VKN / EP, 4);
+                    }
                     OnPropertyChanged("VKB");
                     OnPropertyChanged("VKN");
+                    OnPropertyChanged("Faktor1");
+                    OnPropertyChanged("ZeilensummeVKN");
+                    OnPropertyChanged("ZeilensummeVKB");
+                    OnPropertyChanged("GesamtVKB");
+                    OnPropertyChanged("GesamtVKN");
+                    Parent.OnPropertyChanged("GesamtVKN");
+                    Parent.OnPropertyChanged("GesamtVKB");
                     this.SetChanged(true, "VKB");
                 }
             }
@@ -311,10 +324,12 @@ namespace peltanix
                 if (_belegzeile.EP != value)
                 {
                     _belegzeile.EP = value;
-                    // There is no zero check here. EP = 0 makes Faktor1 a division by zero, which
-                    // gives Infinity or NaN in double arithmetic. The net price is read through
-                    // the rounded VKN getter.
-                    _belegzeile.Faktor1 = VKN / value;
+                    // As in the net setter, EP = 0 leaves the factor as it was, which avoids
+                    // dividing by zero. The net price is read through the rounded VKN getter.
+                    if (value != 0)
+                    {
+                        _belegzeile.Faktor1 = VKN / value;
+                    }
                     OnPropertyChanged("EP");
                     OnPropertyChanged("Faktor1");
                     this.SetChanged(true, "EP");

@@ -186,10 +186,11 @@ namespace peltanix
                 {
                     StartTime = startZeit.TimeOfDay;
 
-                    // The default span is two hours. AddHours can cross midnight, but only the
-                    // time of day is kept while EndDate stays on the start date.
+                    // The default span is two hours. AddHours can cross midnight, and EndDate then
+                    // moves to the next day.
                     DateTime endZeit = startZeit.AddHours(2);
                     EndTime = endZeit.TimeOfDay;
+                    EndDate = endZeit.Date;
                 }
             }
             else
@@ -225,9 +226,9 @@ namespace peltanix
             SelectedTaetigkeitIndex = -1;
             SelectedTaetigkeitIndex = _cloudService.Taetigkeiten.FindIndex(t => t.Id == _arbeitszeit.TaetigkeitVorlageId);
 
-            // An unknown or empty activity falls back to the first entry in the list. This throws
-            // nothing when the list is empty, but the index then points at no item.
-            if (SelectedTaetigkeitIndex == -1) SelectedTaetigkeitIndex = 0;
+            // An unknown or empty activity falls back to the first entry in the list. With no
+            // activities at all the index stays -1.
+            if (SelectedTaetigkeitIndex == -1 && _cloudService.Taetigkeiten.Count > 0) SelectedTaetigkeitIndex = 0;
 
             RefreshGeschaeftsfallBetreff();
 
@@ -282,11 +283,13 @@ namespace peltanix
             if (!string.IsNullOrEmpty(GeschaeftsfallId))
             {
                 // The subject is fetched on a worker thread and is not awaited.
-                // GeschaeftsfallBetreff is assigned when the lookup finishes, which can be after
-                // the id has changed again.
+                // GeschaeftsfallBetreff is assigned on the UI thread when the lookup finishes,
+                // unless the id has changed again by then. The lookup shows its own errors.
+                var nr = GeschaeftsfallId;
                 Task.Run(async () =>
                 {
-                    GeschaeftsfallBetreff = await _cloudService.GetGeschaeftsfallBetreffByNr(GeschaeftsfallId);
+                    var betreff = await _cloudService.GetGeschaeftsfallBetreffByNr(nr);
+                    Device.BeginInvokeOnMainThread(() => { if (nr == GeschaeftsfallId) GeschaeftsfallBetreff = betreff; });
                 }).ConfigureAwait(false);
             }
             else
@@ -302,8 +305,9 @@ namespace peltanix
         private async void RefreshZulagenVorlagenAsync()
         {
             // A fresh collection replaces the old one, so selections from the previous activity do
-            // not carry over. LoadZulagenAsync then restores only those stored for this entry.
-            ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
+            // not carry over. LoadZulagenAsync then restores only those stored for this entry. A
+            // run overtaken by a newer one fills only its own, no longer shown, collection.
+            var vorlagen = ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
 
             if (SelectedTaetigkeitIndex != -1)
             {
@@ -326,7 +330,7 @@ namespace peltanix
                             zulageVorlageModel.StundenMenge = (EndTime - StartTime).Hours + Math.Round((EndTime - StartTime).Minutes / 60.0, 2);
                         }
                     }
-                    ZulageVorlagen.Add(zulageVorlageModel);
+                    vorlagen.Add(zulageVorlageModel);
                 }
             }
             // Stored allowances are applied after the templates are built, because they are
@@ -778,8 +782,11 @@ namespace peltanix
             DateTime StartDatum = StartDate;
             StartDatum += StartTime;
 
+            // An end time before the start time lies on the next day when EndDate, which the
+            // Inc/Dec/Now commands move, is after the start date.
             DateTime EndDatum = StartDate;
             EndDatum += EndTime;
+            if (EndDatum < StartDatum && EndDate.Date > StartDate.Date) EndDatum = EndDatum.AddDays(1);
 
             // The chosen activity is copied into the entry before validation, so the
             // empty-activity check sees the current pick.
@@ -957,7 +964,7 @@ namespace peltanix
         public RelayCommand NowVon { get { return _nowVon ?? (_nowVon = new RelayCommand(NowVonExecute)); } }
         public void NowVonExecute(object obj)
         {
-            StartDate = DateTime.Now;
+            StartDate = DateTime.Now.Date;
             StartTime = DateTime.Now.TimeOfDay;
         }
 

@@ -256,7 +256,7 @@ namespace peltanix
                         // Grand total is labour plus material, e.g. labour 112.50 net plus
                         // material 80.00 net gives 192.50.
                         html += "<font color=#3E78B3>Gesamtsumme Netto: " + (nettoMonteur + netto).ToString("C", formatInfo) + "</font>";
-                        html += "<font color=#3E78B3><h3>Gesamtsumme Brutto: " + (bruttoMonteur + brutto).ToString("C", formatInfo) + "</font><h3>";
+                        html += "<font color=#3E78B3><h3>Gesamtsumme Brutto: " + (bruttoMonteur + brutto).ToString("C", formatInfo) + "</h3></font>";
                     }
                 }
                 html += "</font>";

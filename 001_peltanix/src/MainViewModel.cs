@@ -251,7 +251,7 @@ namespace peltanix
 
             IsBusy = true;
 
-            var tags = SearchText.ToLower().Split(' ');
+            var tags = (SearchText ?? string.Empty).ToLower().Split(' ');
             NavigationHelper.FilterBelegeByStartPageItem(this.SelectedStartPageItem, this);
             // Every space-separated word must appear somewhere in the Beleg's search string,
             // ignoring case. Double spaces produce empty words, which match everything. The filter
@@ -925,6 +925,8 @@ namespace peltanix
             }
             catch (Exception)
             {
+                // The caller shows the error; the settings stay as they were.
+                throw;
             }
             finally
             {
@@ -1207,6 +1209,8 @@ namespace peltanix
 
                 if (status == Xamarin.Essentials.PermissionStatus.Granted)
                 {
+                    // The list is read here on the UI thread; the task works on this copy.
+                    var belege = BelegListe.ToList();
                     // The task is started but never awaited, so the IsRefreshingDirections flag
                     // below is cleared before the position lookup and the driving-time updates
                     // finish. The guard at the top therefore does not stop a second lookup from
@@ -1225,11 +1229,9 @@ namespace peltanix
                                 CurrentLocationTimestamp = position.Timestamp;
 
                                 //wenn letztes update länger als eine stunde her ist dann entferne fahrzeiten
-                                if ((DateTime.Now - CurrentLocationTimestamp).Hours > 1 || !IsConnected)
+                                if ((DateTime.Now - CurrentLocationTimestamp).TotalHours > 1 || !IsConnected)
                                 {
-                                    // ToList takes a snapshot, so changes to BelegListe during the
-                                    // loop do not break the enumeration.
-                                    foreach (var beleg in BelegListe.ToList())
+                                    foreach (var beleg in belege)
                                     {
                                         beleg.DrivingDirections = string.Empty;
                                         beleg.DrivingDistance = 0;
@@ -1238,7 +1240,7 @@ namespace peltanix
                                     return;
                                 }
 
-                                foreach (var beleg in BelegListe.ToList())
+                                foreach (var beleg in belege)
                                 {
                                     if (!beleg.Abgeschlossen)
                                     {

@@ -212,13 +212,13 @@ namespace peltanix
 
 			// Stores the selection before any branch runs, so it is also kept when the crew-entry
 			// check below returns early.
-			_lastMitarbeiter = Mitarbeiter.Where((x) => x.Selected).ToList();
+			_lastMitarbeiter = _mitarbeiter.Where((x) => x.Selected).ToList();
 
 			// With a document that has work times, every selected employee gets a copy of the last
 			// entry's start, end, hours and activity.
 			if (_beleg != null && _beleg.Arbeitszeiten != null && _beleg.Arbeitszeiten.Count > 0) {
 				var letzteArbeitszeit = _beleg.Arbeitszeiten.Last();
-				var mitarbeiter = Mitarbeiter.Where(m => m.Selected).Select(n => n.Mitarbeiter).ToList();
+				var mitarbeiter = _mitarbeiter.Where(m => m.Selected).Select(n => n.Mitarbeiter).ToList();
 
 				foreach (var m in mitarbeiter) {
 					var az = new Arbeitszeit();
@@ -240,13 +240,13 @@ namespace peltanix
 			}
 			else {
 				if (_editcreateArbeitszeit != null) {
-					_editcreateArbeitszeit.Mitarbeiter = new ObservableCollection<MitarbeiterModel>(Mitarbeiter.Where(m => m.Selected).ToList());
+					_editcreateArbeitszeit.Mitarbeiter = new ObservableCollection<MitarbeiterModel>(_mitarbeiter.Where(m => m.Selected).ToList());
 				}
 
 				if (_createPartieZeit != null) {
 					// A crew entry needs at least one employee; the page stays open and busy is
 					// cleared so the user can correct it.
-					if (Mitarbeiter.Where(m => m.Selected).Count() == 0) {
+					if (_mitarbeiter.Where(m => m.Selected).Count() == 0) {
 						var msg = new DisplayAlertMessage();
 						msg.Title = "Es muss mindestens ein Mitarbeiter ausgewählt werden";
 						msg.Message = "In der Partieerfassung muss mindestens ein Mitarbeiter ausgewählt werden.";
@@ -254,9 +254,8 @@ namespace peltanix
 						IsBusy = false;
 						return;
 					}
-					// Runs over the filtered list only, so employees hidden by the search are
-					// neither added nor removed.
-					foreach (var m in this.Mitarbeiter) {
+					// Runs over the whole list, so employees hidden by the search count too.
+					foreach (var m in _mitarbeiter) {
 						if (m.Selected)
 							await _createPartieZeit.AddMitarbeiter(m.Id);
 						else
@@ -275,7 +274,7 @@ namespace peltanix
 		public bool CanSave()
 		{
 			if (SelectedMitarbeiter == null) {
-				return Mitarbeiter.Any((x) => x.Selected);
+				return _mitarbeiter.Any((x) => x.Selected);
 			}
 			else
 				return true;

@@ -1142,11 +1142,12 @@ namespace peltanix
 
             ErrorCode result = ErrorCode.CM_NULL;
 
-            // Until the first successful sign-in, login is retried until it succeeds. Afterwards a
-            // single attempt is made, and the sync stops on failure.
+            // Until the first successful sign-in, login is retried until it succeeds, unless the
+            // user cancelled it or there is no network. Afterwards a single attempt is made, and
+            // the sync stops on failure.
             if (!Settings.HasAuthenticated)
             {
-                while (result != ErrorCode.CM_OK)
+                while (result != ErrorCode.CM_OK && result != ErrorCode.CM_ERROR_AUTHCANCELLED && result != ErrorCode.CM_ERROR_NONETWORK)
                 {
                     result = await LoginAsync(caller);
                 }
@@ -1717,8 +1718,8 @@ namespace peltanix
                     // culture. Without a location fix they are the default Position values.
                     var parameters = new Dictionary<string, string>
                 {
-                    {"lastSync", Settings.LastSync.ToString("yyyy-MM-ddTHH:mm:ssZ")},
-                    {"lastStammSync", Settings.LastStammSync.ToString("yyyy-MM-ddTHH:mm:ssZ")},
+                    {"lastSync", Settings.LastSync.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")},
+                    {"lastStammSync", Settings.LastStammSync.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ")},
                     {"lastLatitude", currentPos.Latitude.ToString().Replace(',','.')},
                     {"lastLongitude", currentPos.Longitude.ToString().Replace(',','.')}
                 };
@@ -1841,11 +1842,11 @@ namespace peltanix
         private async Task TryRecoverChanges()
         {
 
-            (await GetBelegeAsync()).ForEach(async x => await SaveBelegAsync(x));
-            (await GetBelegzeilenAsync()).ForEach(async x => await SaveBelegzeileAsync(x));
-            (await GetArbeitszeitenAsync()).ForEach(async x => await SaveArbeitszeitAsync(x));
-            (await GetZulagenAsync()).ForEach(async x => await SaveZulageAsync(x));
-            (await GetBelegDokumenteAsync()).ForEach(async x => await SaveBelegDokumentAsync(x));
+            foreach (var x in await GetBelegeAsync()) await SaveBelegAsync(x);
+            foreach (var x in await GetBelegzeilenAsync()) await SaveBelegzeileAsync(x);
+            foreach (var x in await GetArbeitszeitenAsync()) await SaveArbeitszeitAsync(x);
+            foreach (var x in await GetZulagenAsync()) await SaveZulageAsync(x);
+            foreach (var x in await GetBelegDokumenteAsync()) await SaveBelegDokumentAsync(x);
         }
 
         public async Task ResolveConflictAsync(MobileServiceTableOperationError error, SyncViewModel caller)

@@ -26,12 +26,13 @@ namespace peltanix
         }
 
         /// <summary>
-        /// Every queued operation is sent through the table's UpdateAsync with its item, and a
-        /// result that is not a JObject comes back as null. Exceptions propagate to the push.
+        /// Every queued operation is sent through the table's InsertAsync, UpdateAsync or DeleteAsync,
+        /// as its kind says, with its item, and a result that is not a JObject comes back as null.
+        /// Exceptions propagate to the push.
         /// </summary>
         public virtual async Task<JObject> ExecuteTableOperationAsync(IMobileServiceTableOperation operation)
         {
-            async Task<JObject> task() => await operation.Table.UpdateAsync(operation.Item) as JObject;
+            async Task<JObject> task() => await (operation.Kind == MobileServiceTableOperationKind.Insert ? operation.Table.InsertAsync(operation.Item) : operation.Kind == MobileServiceTableOperationKind.Delete ? operation.Table.DeleteAsync(operation.Item) : operation.Table.UpdateAsync(operation.Item)) as JObject;
 
             return await task();
              

@@ -85,9 +85,8 @@ namespace peltanix
             _arbeitszeit = new ArbeitszeitViewModel(arbeitszeit, _beleg, mitarbeiter);
 
             DateTime referenz;
-            // The start reference is looked up with the signed-in user's employee id, even when
-            // the entry is for another employee passed in as MitarbeiterId.
-            var lastArbeitszeit = await _cloudService.GetLastArbeitszeitAsync(_cloudService.Benutzer.MitarbeiterId);
+            // The start reference is the last entry of the employee the entry is for.
+            var lastArbeitszeit = await _cloudService.GetLastArbeitszeitAsync(_arbeitszeit.MitarbeiterId);
 
             // Start from where the last entry ended. Otherwise use the current time rounded by
             // TimeHelper.
@@ -107,9 +106,10 @@ namespace peltanix
             else
             {
                 StartTime = referenz.TimeOfDay;
-                // The default range is two hours long. If the start is after 22:00, the end time
-                // wraps past midnight, e.g. 23:00 gives 01:00, and then fails the save check.
+                // The default range is two hours long. If the start is after 22:00, the end
+                // wraps past midnight, e.g. 23:00 gives 01:00 on the next day.
                 EndTime = referenz.AddHours(2).TimeOfDay;
+                EndDate = referenz.AddHours(2).Date;
             }
 
             RefreshGeschaeftsfallBetreff();
@@ -133,12 +133,13 @@ namespace peltanix
         {
             if (!string.IsNullOrEmpty(GeschaeftsfallId))
             {
-                // Fire-and-forget: the subject is set later from a worker thread, so its change
-                // notification is raised off the UI thread, and errors from the lookup are not
-                // observed.
+                // Fire-and-forget: the subject is set later on the UI thread, only if the id is still
+                // the one looked up. The lookup shows its own errors.
+                var nr = GeschaeftsfallId;
                 Task.Run(async () =>
                 {
-                    GeschaeftsfallBetreff = await _cloudService.GetGeschaeftsfallBetreffByNr(GeschaeftsfallId);
+                    var betreff = await _cloudService.GetGeschaeftsfallBetreffByNr(nr);
+                    Device.BeginInvokeOnMainThread(() => { if (nr == GeschaeftsfallId) GeschaeftsfallBetreff = betreff; });
                 }).ConfigureAwait(false);
             }
             else
@@ -152,7 +153,8 @@ namespace peltanix
         /// </summary>
         async void RefreshZulagenVorlagen()
         {
-            ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
+            // A run overtaken by a newer one fills only its own, no longer shown, collection.
+            var vorlagen = ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
 
             if (SelectedTaetigkeitIndex != -1)
             {
@@ -165,7 +167,7 @@ namespace peltanix
                     if (model.Berechnungstyp == "Z")
                         model.StundenMenge = (EndTime - StartTime).Hours + Math.Round((EndTime - StartTime).Minutes / 60.0, 2);
 
-                    ZulageVorlagen.Add(model);
+                    vorlagen.Add(model);
                 }
             }
 
@@ -181,7 +183,7 @@ namespace peltanix
         /// </summary>
         async Task RefreshZulagenVorlagenAsync()
         {
-            ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
+            var vorlagen = ZulageVorlagen = new ObservableCollection<ZulageVorlageModel>();
 
             if (SelectedTaetigkeitIndex != -1)
             {
@@ -194,7 +196,7 @@ namespace peltanix
                     if (model.Berechnungstyp == "Z")
                         model.StundenMenge = (EndTime - StartTime).Hours + Math.Round((EndTime - StartTime).Minutes / 60.0, 2);
 
-                    ZulageVorlagen.Add(model);
+                    vorlagen.Add(model);
                 }
             }
 
@@ -601,9 +603,9 @@ namespace peltanix
 
             IsBusy = true;
 
-            // Both ends are built on StartDate, so EndDate, which the Inc/Dec commands can move to
-            // another day, has no effect on the saved range. An end time earlier than the start
-            // time therefore fails the check below instead of counting as the next day.
+            // Both ends are built on StartDate. An end time earlier than the start time counts as
+            // the next day when EndDate, which the Inc/Dec commands move, lies after StartDate;
+            // otherwise it fails the check below.
             var dtVon = new DateTime();
             dtVon = StartDate;
             dtVon += StartTime;
@@ -611,6 +613,7 @@ namespace peltanix
             var dtBis = new DateTime();
             dtBis = StartDate;
             dtBis += EndTime;
+            if (dtBis < dtVon && EndDate.Date > StartDate.Date) dtBis = dtBis.AddDays(1);
 
             if (SelectedTaetigkeitIndex != -1)
             {
@@ -641,10 +644,11 @@ namespace peltanix
             if (GanzerTag)
                 _arbeitszeit.Stunden = 99;
 
-            // This indexes Taetigkeiten without checking for -1. It throws if the activity id came
-            // only from the last used activity and no index was ever selected.
-            _arbeitszeit.TaetigkeitVorlageId = _cloudService.Taetigkeiten[SelectedTaetigkeitIndex].Id;
-            _arbeitszeit.NichtVerrechenbar = _cloudService.Taetigkeiten[SelectedTaetigkeitIndex].NichtVerrechenbar;
+            // The activity is found by its id, which may also come from the last used activity
+            // while no index was selected.
+            var taetigkeitIndex = _cloudService.Taetigkeiten.FindIndex(t => t.Id == _arbeitszeit.TaetigkeitVorlageId);
+            _arbeitszeit.TaetigkeitVorlageId = _cloudService.Taetigkeiten[taetigkeitIndex].Id;
+            _arbeitszeit.NichtVerrechenbar = _cloudService.Taetigkeiten[taetigkeitIndex].NichtVerrechenbar;
 
             if (_beleg != null)
             {

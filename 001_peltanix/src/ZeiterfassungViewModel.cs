@@ -20,6 +20,7 @@ namespace peltanix
 
         ArbeitszeitViewModel _selectedArbeitszeit;
         ObservableCollection<ArbeitszeitViewModel> _arbeitszeiten;
+        int _timerLauf;
 
         public ZeiterfassungViewModel(INavigation Navi)
         {
@@ -47,50 +48,61 @@ namespace peltanix
             if (IsBusy)
                 return;
             IsBusy = true;
-            SelectedArbeitszeit = null;
-            // A fresh collection replaces the old one so the setter raises a change and stale
-            // entries disappear, instead of clearing and refilling item by item.
-            Arbeitszeiten = new ObservableCollection<ArbeitszeitViewModel>();
-
-            // Sorted by Bezeichnung, then by start time, so equal descriptions keep chronological
-            // order.
-            var zeiten = (await _cloudService.GetArbeitszeitenAsync()).OrderBy(z => z.Bezeichnung).ThenBy(y => y.Von).ToList();
-            foreach (var x in zeiten)
+            try
             {
-                var avm = new ArbeitszeitViewModel(x, null);
-                // Surcharges are loaded one entry at a time before adding, so each row is complete
-                // when it appears.
-                await avm.LoadZulagenAsync();
-                Arbeitszeiten.Add(avm);
-            }
+                SelectedArbeitszeit = null;
+                // A fresh collection replaces the old one so the setter raises a change and stale
+                // entries disappear, instead of clearing and refilling item by item.
+                Arbeitszeiten = new ObservableCollection<ArbeitszeitViewModel>();
 
-            // Every call starts another one-second timer that never stops, since the callback
-            // always returns true; each reload adds one more.
-            Device.StartTimer(TimeSpan.FromSeconds(1), () =>
-            {
-                if (Arbeitszeiten != null)
+                // Sorted by Bezeichnung, then by start time, so equal descriptions keep chronological
+                // order.
+                var zeiten = (await _cloudService.GetArbeitszeitenAsync()).OrderBy(z => z.Bezeichnung).ThenBy(y => y.Von).ToList();
+                foreach (var x in zeiten)
                 {
-                    // Only entries without an end time are running, so only those get a live
-                    // timer.
-                    foreach (var arbeitszeit in Arbeitszeiten.Where(a => !a.Bis.HasValue))
+                    var avm = new ArbeitszeitViewModel(x, null);
+                    // Surcharges are loaded one entry at a time before adding, so each row is complete
+                    // when it appears.
+                    await avm.LoadZulagenAsync();
+                    Arbeitszeiten.Add(avm);
+                }
+
+                // Each reload starts a new one-second timer and ends the one before; leaving the
+                // page ends it too, and the next appearance reloads and starts it again.
+                var lauf = ++_timerLauf;
+                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
+                {
+                    if (Arbeitszeiten != null)
                     {
-                        if (arbeitszeit.Von != null)
+                        // Only entries without an end time are running, so only those get a live
+                        // timer.
+                        foreach (var arbeitszeit in Arbeitszeiten.Where(a => !a.Bis.HasValue))
                         {
-                            // A start in the future would give a negative span, so such entries
-                            // keep their previous Timer value.
-                            if(arbeitszeit.Von < DateTime.Now)
-                                arbeitszeit.Timer = DateTime.Now - arbeitszeit.Von.Value;
+                            if (arbeitszeit.Von != null)
+                            {
+                                // A start in the future would give a negative span, so such entries
+                                // keep their previous Timer value.
+                                if(arbeitszeit.Von < DateTime.Now)
+                                    arbeitszeit.Timer = DateTime.Now - arbeitszeit.Von.Value;
+                            }
                         }
                     }
-                }
-                return true; // runs again, or false to stop
-            });
+                    return lauf == _timerLauf; // runs again, or false to stop
+                });
 
-            OnPropertyChanged(nameof(Arbeitszeiten));
-            // GroupedByMitarbeiter is computed on each read, so it must be signalled explicitly
-            // after the list is rebuilt.
-            OnPropertyChanged(nameof(GroupedByMitarbeiter));
-            IsBusy = false;
+                OnPropertyChanged(nameof(Arbeitszeiten));
+                // GroupedByMitarbeiter is computed on each read, so it must be signalled explicitly
+                // after the list is rebuilt.
+                OnPropertyChanged(nameof(GroupedByMitarbeiter));
+            }
+            catch (Exception e)
+            {
+                NavigationHelper.ShowExceptionMessage(Helpers.ErrorCodes.ErrorCode.CM_ERROR_UNKNOWNERROR, e);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -101,6 +113,12 @@ namespace peltanix
         {
             base.OnAppearing();
             await InitializeAsync();
+        }
+
+        public override void OnDisappearing()
+        {
+            _timerLauf++;
+            base.OnDisappearing();
         }
 
         public ArbeitszeitViewModel SelectedArbeitszeit

@@ -10,7 +10,9 @@ namespace Microsoft.WindowsAzure.MobileServices
 {
     public interface IMobileServiceTable
     {
+        Task<JToken> InsertAsync(JObject instance);
         Task<JToken> UpdateAsync(JObject instance);
+        Task<JToken> DeleteAsync(JObject instance);
     }
 
     internal class MobileServiceTable : IMobileServiceTable
@@ -25,9 +27,19 @@ namespace Microsoft.WindowsAzure.MobileServices
             _client = client;
         }
 
+        public Task<JToken> InsertAsync(JObject instance)
+        {
+            return InsertAsync(instance, CancellationToken.None);
+        }
+
         public Task<JToken> UpdateAsync(JObject instance)
         {
             return UpdateAsync(instance, CancellationToken.None);
+        }
+
+        public Task<JToken> DeleteAsync(JObject instance)
+        {
+            return DeleteAsync(instance, CancellationToken.None);
         }
 
         internal Task<JToken> InsertAsync(JObject instance, CancellationToken cancellationToken)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -98,11 +99,40 @@ namespace peltanix.Tests
         }
 
         [Fact]
+        public async Task EditingALine_RefreshesItsFactorAndTheOrderTotals()
+        {
+            await StartAsync();
+            var beleg = await OpenAsync("beleg-heute");
+            var zeile = beleg.Belegzeilen[0];
+            var geaendert = new List<string>();
+            beleg.PropertyChanged += (s, e) => geaendert.Add("Beleg." + e.PropertyName);
+            zeile.PropertyChanged += (s, e) => geaendert.Add(e.PropertyName);
+
+            await OnMainLoop(() => zeile.IncrementMenge.Execute(null));
+            Assert.Contains("Beleg.GesamtVKN", geaendert);
+
+            await OnMainLoop(() => { zeile.EP = 10; geaendert.Clear(); zeile.VKN = 15; });
+            Assert.Contains("Faktor1", geaendert);
+            geaendert.Clear();
+            await OnMainLoop(() => zeile.VKB = 24);
+            Assert.Equal((20.0, 2.0), (zeile.VKN, zeile.Faktor1));
+            Assert.Contains("Beleg.GesamtVKN", geaendert);
+            Assert.Contains("ZeilensummeVKB", geaendert);
+
+            // A purchase price of 0 leaves the factor as it was.
+            await OnMainLoop(() => zeile.EP = 0);
+            Assert.Equal(2.0, zeile.Faktor1);
+        }
+
+        [Fact]
         public async Task SearchFindsAnOrderByEachWordOfItsFields()
         {
             await StartAsync();
             var naechste = Main.BelegListe.Single(b => b.Id == "beleg-naechste");
             await SelectTileAsync("Alle Belege");
+            // Nothing typed yet: the search shows the tile's orders.
+            await OnMainLoop(() => Main.SearchCommand.Execute(null));
+            Assert.Equal((false, 5), (Main.IsBusy, Main.FilteredBelegListe.Count));
 
             foreach (var word in "Lieferung Armaturen Backstube Lieferschein 30088 L-30088 10002 Bäckerei Pichler Grazer 8330 Feldbach Hintereingang".Split(' '))
             {
@@ -162,6 +192,16 @@ namespace peltanix.Tests
             var zeit = beleg.Arbeitszeiten.Single(a => !a.Bis.HasValue);
             Assert.Equal(("beleg-ohne", "GF-2024-017"), (zeit.BelegId, zeit.GeschaeftsfallId));
             Assert.True(beleg.InArbeit);
+
+            // The times tab counts the running time up while it is shown, and stops once left.
+            var page = (BelegPage)TopPage();
+            await OnMainLoop(() => { zeit.Von = DateTime.Now.AddHours(-1); page.CurrentPage = page.Children.OfType<BelegArbeitszeit>().Single(); });
+            await WaitFor(() => zeit.Timer > TimeSpan.Zero);
+            await BackAsync();
+            await Task.Delay(1100);
+            var timer = zeit.Timer;
+            await Task.Delay(1500);
+            Assert.Equal(timer, zeit.Timer);
         }
 
         private async Task<BelegViewModel> OpenAsync(string id)

@@ -75,7 +75,7 @@ namespace peltanix.Tests
             await StartAppAsync(idiom);
         }
 
-        private async Task StartAppAsync(string idiom, Func<bool> started = null)
+        protected async Task StartAppAsync(string idiom, Func<bool> started = null)
         {
             Environment.SetEnvironmentVariable("PELTANIX_IDIOM", idiom);
             await OnMainLoop(() => new MainActivity().PerformCreate(null));

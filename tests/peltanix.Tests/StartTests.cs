@@ -99,6 +99,13 @@ namespace peltanix.Tests
                 pad.OnTouchEvent(MotionEvent.Obtain(0, 10, MotionEventActions.Move, 300, 200, MetaKeyStates.None));
                 pad.OnTouchEvent(MotionEvent.Obtain(0, 20, MotionEventActions.Up, 300, 200, MetaKeyStates.None));
             });
+            // A renderer handed another pad serves it from its drawing.
+            var renderer = HeadlessPlatform.GetRenderer(page.jalvevikSignaturePad);
+            var anderes = new JalvevikSignaturePad();
+            await OnMainLoop(() => renderer.SetElement(anderes));
+            Assert.False(anderes.GetIsBlank());
+            await OnMainLoop(() => renderer.SetElement(page.jalvevikSignaturePad));
+
             HeadlessPlatform.Answerer = q => q.Title == "Beleg abschließen" ? "Abschließen" : null;
             await OnMainLoop(() => abschluss.BelegFertigstellen.Execute(null));
             await WaitFor(() => beleg.Abgeschlossen && !(TopPage() is BelegSignaturePage));

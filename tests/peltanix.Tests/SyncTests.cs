@@ -165,6 +165,22 @@ namespace peltanix.Tests
         }
 
         [Fact]
+        public async Task FirstStart_WithTheServerUnreachable_AsksNoNetworkAndLeavesTheSync()
+        {
+            await StartBackendAsync();
+            await Backend.StopAsync();
+            await StartAppAsync("Tablet", () => Main.HasAppeared && !Main.IsBusy);
+
+            // The sign-in is not retried on and on: the count of questions settles.
+            int Gefragt() => HeadlessPlatform.Questions.Count(q => q.Title == ErrorCodes.GetErrorCodeTitle(ErrorCodes.ErrorCode.CM_ERROR_NONETWORK));
+            await Task.Delay(1000);
+            int gefragt = Gefragt();
+            await Task.Delay(1000);
+            Assert.Equal(gefragt, Gefragt());
+            Assert.False(Settings.HasAuthenticated);
+        }
+
+        [Fact]
         public async Task Sync_OfflineOrWithTheServerUnreachable_ShowsTheNoNetworkError()
         {
             await StartAsync();

@@ -96,6 +96,45 @@ namespace peltanix.Tests
             Assert.Empty(await OnMainLoop(() => Cloud.GetZulagenByArbeitszeitIdAsync("az-heute-2")));
         }
 
+        [Fact]
+        public async Task TimeTracking_NowStartsNow_AnEndPastMidnightIsNextDay_HiddenCheckedEmployeesStay()
+        {
+            await StartAsync();
+            var liste = await OpenZeiterfassungAsync();
+            await OnMainLoop(() => liste.StarteBeendeArbeit.Execute(null));
+            var start = await PageModelAsync<EditCreateZeiteintragPage, EditCreateArbeitszeitViewModel>(e => e.StartDate != default);
+            await OnMainLoop(() => { start.NowVon.Execute(null); start.Save.Execute(null); });
+            await WaitFor(() => TopPage().BindingContext == liste && liste.Arbeitszeiten.Any(a => !a.Bis.HasValue) && !liste.IsBusy);
+            var laufend = liste.Arbeitszeiten.Single(a => !a.Bis.HasValue);
+            Assert.InRange(laufend.Von.Value, DateTime.Now.AddMinutes(-5), DateTime.Now);
+
+            await OnMainLoop(() => liste.AddArbeitszeitCommand.Execute(null));
+            var zeit = await PageModelAsync<EditCreateZeiteintragPage, EditCreateArbeitszeitViewModel>(e => e.StartDate != default);
+            await OnMainLoop(() => zeit.SelectMitarbeiter.Execute(null));
+            var mitarbeiter = await PageModelAsync<MitarbeiterListe, MitarbeiterListeViewModel>(m => m.Mitarbeiter.Count == 3);
+            await OnMainLoop(() => { mitarbeiter.SelectedMitarbeiter = mitarbeiter.Mitarbeiter[1]; mitarbeiter.ToggleSelected.Execute(null); mitarbeiter.SearchText = "leitner"; mitarbeiter.Save.Execute(null); });
+            await WaitFor(() => TopPage().BindingContext == zeit);
+            Assert.Equal(new[] { "ma-1", "ma-3" }, zeit.Mitarbeiter.Select(m => m.Id).OrderBy(id => id));
+
+            // The list page stops counting the running time while it is not shown.
+            await WaitFor(() => laufend.Timer > TimeSpan.Zero);
+            await Task.Delay(1100);
+            var timer = laufend.Timer;
+            await Task.Delay(1500);
+            Assert.Equal(timer, laufend.Timer);
+
+            await OnMainLoop(() => { zeit.StartDate = DateTime.Today; zeit.StartTime = new TimeSpan(22, 0, 0); zeit.EndTime = new TimeSpan(23, 45, 0); zeit.IncBis.Execute(null); zeit.Save.Execute(null); });
+            await WaitFor(() => TopPage().BindingContext == liste && liste.Arbeitszeiten.Count(a => a.Von == Heute(22)) == 2 && !liste.IsBusy);
+            Assert.All(liste.Arbeitszeiten.Where(a => a.Von == Heute(22)), a => Assert.Equal((Heute(24), 2.0), (a.Bis.Value, a.Stunden)));
+
+            // With no activities configured the page opens and asks for one on saving.
+            Cloud.Taetigkeiten.Clear();
+            await OnMainLoop(() => liste.AddArbeitszeitCommand.Execute(null));
+            zeit = await PageModelAsync<EditCreateZeiteintragPage, EditCreateArbeitszeitViewModel>(e => e.StartDate != default);
+            await OnMainLoop(() => zeit.Save.Execute(null));
+            await WaitFor(() => HeadlessPlatform.Questions.Any(q => q.Title == "Keine Tätigkeit ausgewählt!"));
+        }
+
         [Theory]
         [InlineData("Tablet")]
         [InlineData("Phone")]
@@ -140,6 +179,11 @@ namespace peltanix.Tests
             var mitarbeiter = await PageModelAsync<MitarbeiterListe, MitarbeiterListeViewModel>(m => m.Mitarbeiter.Count == 3);
             await OnMainLoop(() => mitarbeiter.SetLastMitarbeiter.Execute(null));
             Assert.Equal(new[] { "ma-2" }, mitarbeiter.Mitarbeiter.Where(m => m.Selected).Select(m => m.Id));
+
+            // A checked co-worker hidden by the search still gets the copy.
+            await OnMainLoop(() => { mitarbeiter.SearchText = "gruber"; mitarbeiter.Save.Execute(null); });
+            await WaitFor(() => TopPage() is BelegPage && beleg.Arbeitszeiten.Count == 4);
+            Assert.Equal("ma-2", beleg.Arbeitszeiten.Last().MitarbeiterId);
         }
 
         [Fact]
@@ -154,12 +198,22 @@ namespace peltanix.Tests
 
             for (int i = 0; i < 55; i++)
                 Store.Insert("Artikel", new JsonObject { ["id"] = "t" + i, ["Nr"] = "T" + i, ["Bezeichnung1"] = "Testartikel", ["DatumPreiswartung"] = "2024-01-01T00:00:00Z" });
+            Store.Insert("Artikel", new JsonObject { ["id"] = "ohne", ["Nr"] = "OHNE-1", ["DatumPreiswartung"] = "2024-01-01T00:00:00Z" });
             Store.MobileSettings.Single(m => m["Name"].ToString() == "ArtikelPreiseAmTablet")["Value"] = "True";
+            await Task.Delay(400);
             await OnMainLoop(() => TopPage().Navigation.PopAsync());
+
+            // The closed list no longer makes suggestions.
+            var vorschlag = katalog.Suggestion1;
+            await OnMainLoop(() => katalog.SearchText = "kugel");
+            await Task.Delay(600);
+            Assert.Equal(vorschlag, katalog.Suggestion1);
             await SyncAsync();
             katalog = await OpenArtikelAsync();
             await OnMainLoop(() => { katalog.SearchText = "testartikel"; katalog.Search.Execute(null); });
             Assert.Equal((50, true), (katalog.Artikel.Count, katalog.PreiseAnzeigen));
+            await OnMainLoop(() => { katalog.SearchText = "ohne-1"; katalog.Search.Execute(null); });
+            Assert.Equal("", katalog.Artikel.Single().Artikel.BezeichnungView);
         }
 
         [Fact]

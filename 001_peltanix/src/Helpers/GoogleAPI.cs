@@ -23,7 +23,7 @@ namespace peltanix.Helpers
                 client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("PELTANIX_MAPS_HOST") ?? "https://maps.googleapis.com");
                 // language=de-AT affects only the text fields; just the numeric metre value is
                 // used.
-                var response = await client.GetAsync($"maps/api/distancematrix/json?origins={origins}&destinations={destination}&language=de-AT&key=YOUR_GOOGLE_MAPS_API_KEY", cancelToken);
+                var response = await client.GetAsync($"maps/api/distancematrix/json?origins={Uri.EscapeDataString(origins)}&destinations={Uri.EscapeDataString(destination)}&language=de-AT&key=YOUR_GOOGLE_MAPS_API_KEY", cancelToken);
                 if (response.IsSuccessStatusCode)
                 {
                     var responseContent = await response.Content.ReadAsStringAsync();

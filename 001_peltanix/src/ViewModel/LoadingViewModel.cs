@@ -73,10 +73,14 @@ namespace peltanix.ViewModel
             }
             finally
             {
-                // With no source left, CanCancelExecute turns false after the run.
-                cancelSource = null;
+                // With no source left, CanCancelExecute turns false after the run. A cancelled
+                // run has already let go of both, so it leaves a run started after it alone.
+                if (cancelSource != null && cancelSource.Token == cancelToken)
+                {
+                    cancelSource = null;
+                    IsBusy = false;
+                }
             }
-            IsBusy = false;
         }
 
         public async Task QuitLoadingPage()

@@ -6,6 +6,8 @@ namespace peltanix.Views
 {
     public partial class BelegArbeitszeit : ContentPage
     {
+        int _timerLauf;
+
         public BelegArbeitszeit()
         {
             InitializeComponent();
@@ -17,6 +19,7 @@ namespace peltanix.Views
 
             BelegViewModel beleg = BindingContext as BelegViewModel;
 
+            var lauf = ++_timerLauf;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 if (beleg != null && beleg.Arbeitszeiten != null)
@@ -30,8 +33,8 @@ namespace peltanix.Views
                                 zeit.Timer = DateTime.Now - zeit.Von.Value;
                     }
                 }
-                // Returning true keeps the one-second tick running; nothing here stops it.
-                return true;
+                // The tick runs while the page is shown; leaving it or appearing again ends it.
+                return lauf == _timerLauf;
             });
 
             // ToList takes a snapshot, so changes to Arbeitszeiten during the awaits don't break
@@ -45,6 +48,7 @@ namespace peltanix.Views
         protected async override void OnDisappearing()
         {
             base.OnDisappearing();
+            _timerLauf++;
 
             await (BindingContext as BelegViewModel).SaveBelegExecute();
         }

@@ -27,17 +27,20 @@ namespace peltanix.Droid.Controls
             base.OnElementChanged(e);
 
             // Builds the native pad only on first attachment; a reused renderer keeps its existing
-            // control, so the element's image and blank-check delegates stay bound to it.
+            // control and hands it to the new element.
             if (Control == null && e.OldElement == null)
             {
                 // The pad is created on the application context of the current activity, not the
                 // renderer's own context.
                 var control = new SignaturePadView(CurrentContext.ApplicationContext);
+                SetNativeControl(control);
+            }
+            if (e.NewElement != null && Control != null)
+            {
                 // Hands the element delegates to read the drawn image and blank state, so shared
                 // code can query the native pad.
-                Element.SetInternals(control.GetImage);
-                Element.SetInternalsBlank(control.GetIsBlank);
-                SetNativeControl(control);
+                Element.SetInternals(Control.GetImage);
+                Element.SetInternalsBlank(Control.GetIsBlank);
             }
         }
     }

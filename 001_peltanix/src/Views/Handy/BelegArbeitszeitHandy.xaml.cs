@@ -9,6 +9,8 @@ namespace peltanix.Views.Handy
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class BelegArbeitszeitHandy : ContentPage
 	{
+		int _timerLauf;
+
 		public BelegArbeitszeitHandy ()
 		{
 			InitializeComponent ();
@@ -21,6 +23,7 @@ namespace peltanix.Views.Handy
 
 				var beleg = this.BindingContext as BelegViewModel;
 
+				var lauf = ++_timerLauf;
 				Device.StartTimer(TimeSpan.FromSeconds(1), () =>
 				{
 					
@@ -44,8 +47,9 @@ namespace peltanix.Views.Handy
 						}
 					}
 
-					// Returning true keeps this timer firing every second.
-					return true;
+					// The timer fires every second while the page is shown; leaving it or
+					// appearing again ends it.
+					return lauf == _timerLauf;
 				});
 
 				// Snapshot, so awaits may change Arbeitszeiten without breaking enumeration.
@@ -58,6 +62,7 @@ namespace peltanix.Views.Handy
 		protected override async void OnDisappearing()
 		{
 			base.OnDisappearing();
+			_timerLauf++;
 
 			await (this.BindingContext as BelegViewModel).SaveBelegExecute();
 
