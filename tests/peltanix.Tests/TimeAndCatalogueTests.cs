@@ -205,7 +205,7 @@ namespace peltanix.Tests
 
             // The closed list no longer makes suggestions.
             var vorschlag = katalog.Suggestion1;
-            await OnMainLoop(() => katalog.SearchText = "kugel");
+            await OnMainLoop(() => katalog.SearchText = "k");
             await Task.Delay(600);
             Assert.Equal(vorschlag, katalog.Suggestion1);
             await SyncAsync();
