@@ -127,6 +127,14 @@ namespace peltanix.Tests
             await WaitFor(() => TopPage().BindingContext == liste && liste.Arbeitszeiten.Count(a => a.Von == Heute(22)) == 2 && !liste.IsBusy);
             Assert.All(liste.Arbeitszeiten.Where(a => a.Von == Heute(22)), a => Assert.Equal((Heute(24), 2.0), (a.Bis.Value, a.Stunden)));
 
+            // So does a crew entry's.
+            await OnMainLoop(() => liste.AddPartie.Execute(null));
+            var partie = await PageModelAsync<CreatePartieZeitPage, CreatePartieZeitViewModel>(p => p.Zeiten.Count == 1);
+            var eintrag = partie.SelectedZeiteintrag;
+            await OnMainLoop(() => { eintrag.StartDate = DateTime.Today; eintrag.StartTime = new TimeSpan(21, 0, 0); eintrag.EndTime = new TimeSpan(23, 45, 0); eintrag.IncBis.Execute(null); partie.Save.Execute(null); });
+            await WaitFor(() => TopPage().BindingContext == liste && liste.Arbeitszeiten.Any(a => a.Von == Heute(21)) && !liste.IsBusy);
+            Assert.Equal(Heute(24), liste.Arbeitszeiten.Single(a => a.Von == Heute(21)).Bis);
+
             // With no activities configured the page opens and asks for one on saving.
             Cloud.Taetigkeiten.Clear();
             await OnMainLoop(() => liste.AddArbeitszeitCommand.Execute(null));
