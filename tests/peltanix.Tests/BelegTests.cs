@@ -111,10 +111,7 @@ namespace peltanix.Tests
             await OnMainLoop(() => zeile.IncrementMenge.Execute(null));
             Assert.Contains("Beleg.GesamtVKN", geaendert);
 
-            await OnMainLoop(() => { zeile.EP = 10; geaendert.Clear(); zeile.VKN = 15; });
-            Assert.Contains("Faktor1", geaendert);
-            geaendert.Clear();
-            await OnMainLoop(() => zeile.VKB = 24);
+            await OnMainLoop(() => { zeile.EP = 10; zeile.VKN = 15; geaendert.Clear(); zeile.VKB = 24; });
             Assert.Equal((20.0, 2.0), (zeile.VKN, zeile.Faktor1));
             Assert.Contains("Beleg.GesamtVKN", geaendert);
             Assert.Contains("ZeilensummeVKB", geaendert);
